@@ -1,0 +1,266 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+
+namespace System.Json
+{
+    /// <summary>
+    /// Object and stream Json converter class
+    /// </summary>
+    public sealed class JsonFormatter
+    {
+        /// <summary>
+        /// Serialize an object into a Json stream
+        /// </summary>
+        /// <param name="obj">Object to Serialize</param>
+        /// <param name="stream">The stream we will Write</param>
+        public static void Serialize(object obj, Stream stream)
+        {
+            if (obj == null)
+            {
+                throw new Exception("Null object can not be serialized");
+            }
+            // This only checks the Serializable attribute on the type; the members are then read
+            // through FormatterServices.
+            if (!obj.GetType().IsSerializable)
+            {
+                throw new Exception("Class object is not a serializable");
+            }
+
+            // A type with no serializable members returns the object itself, so js is null here
+            // and ToString throws.
+            JsonObject js = serialize(obj) as JsonObject;
+            int i = 0;
+            string json = js.ToString();
+            for (i = 0; i < json.Length; i++)
+            {
+                // Each character is written as one byte, and Convert.ToByte throws for any
+                // character above 255.
+                stream.WriteByte(Convert.ToByte(json[i]));
+            }
+            // rewind to the begin
+            stream.Position = 0;
+        }
+
+        /// <summary>
+        /// Convert string into Json format
+        /// </summary>
+        /// <param name="obj">Object to Serialize</param>
+        /// <returns>JsonObject - array or single object</returns>
+        private static object serialize(object obj)
+        {
+            MemberInfo[] TableOfFields = FormatterServices.GetSerializableMembers(obj.GetType());
+            object[] TableOfObjects = FormatterServices.GetObjectData(obj, TableOfFields);
+
+            JsonObject Fields = new JsonObject();
+            int i = 0;
+            foreach (object item in TableOfObjects)
+            {
+                // The checks are ordered so that an array is caught first, then null and value
+                // types are stored as they are, and any other reference type is recursed into.
+                if (item != null && item is Array) // serialize field inside field
+                {
+                    Fields.Add(new JsonElement() { Key = TableOfFields[i++].Name, Value = serializeArray(item) });
+                }
+                else if (item == null || item.GetType().IsValueType)
+                {
+                    Fields.Add(new JsonElement() { Key = TableOfFields[i++].Name, Value = item });
+                }
+                else
+                {
+                    Fields.Add(new JsonElement() { Key = TableOfFields[i++].Name, Value = serialize(item) });
+                }
+            }
+            // A type with no serializable members, such as string, is returned as it is and
+            // becomes a leaf value.
+            if (TableOfFields.Length == 0)
+                return obj;
+            return Fields;
+        }
+
+        /// <summary>
+        /// Convert string into Json fomrat with [ ] brackets (array)
+        /// </summary>
+        /// <param name="obj">Object to Serialize</param>
+        /// <returns>JsonArray - array</returns>
+        private static JsonArray serializeArray(object obj)
+        {
+            JsonArray TableOfFields = new JsonArray();
+            Array array = (Array)obj;
+            for (int i = 0; i < array.Length; i++)
+            {
+                if (array.GetValue(i) == null || array.GetValue(i).GetType().IsValueType)
+                {
+                    TableOfFields.Add(array.GetValue(i));
+                }
+                else if (array.GetValue(i) is Array)
+                {
+                    TableOfFields.Add(serializeArray(array.GetValue(i)));
+                }
+                else
+                {
+                    TableOfFields.Add(serialize(array.GetValue(i)));
+                }
+            }
+            return TableOfFields;
+        }
+
+        /// <summary>
+        /// Deserialize a Json stream into an object
+        /// </summary>
+        /// <param name="type">Type of the object</param>
+        /// <param name="stream">Stream the we will Read</param>
+        /// <returns>The Object</returns>
+        public static object Deserialize(Type type, Stream stream)
+        {
+            if (!type.IsSerializable)
+            {
+                throw new Exception("Class object is not a serializable");
+            }
+
+            int i = 0;
+            string json = "";
+            byte[] buffer = new byte[stream.Length];
+            stream.Read(buffer, 0, (int)stream.Length);
+            for (i = 0; i < buffer.Length; i++)
+            {
+                // Each byte is mapped to one character, which matches the one-byte-per-character
+                // writing in Serialize.
+                json += Convert.ToChar(buffer[i]);
+            }
+            return deserialize(JsonObject.Parse(json), type);
+        }
+
+
+        /// <summary>
+        /// Convert Json into class format
+        /// </summary>
+        /// <param name="js">JsonObject</param>
+        /// <param name="to">Type</param>
+        /// <returns>A copied of our serialized class</returns>
+        private static object deserialize(object js, Type to)
+        {
+            if (js is JsonObject)
+            {
+                MemberInfo[] ClassFields = FormatterServices.GetSerializableMembers(to);
+                object[] ClassObjects = FormatterServices.GetObjectData(FormatterServices.GetSafeUninitializedObject(to), ClassFields);
+                int i = 0;
+                foreach (JsonElement element in (JsonObject)js)
+                {
+                    // Elements must appear in the same order as GetSerializableMembers returns the
+                    // fields. The positions are matched by index, and a key mismatch throws.
+                    if (element.Key != ClassFields[i].Name)
+                        throw new Exception("Class doesn't much Json format");
+                    object obj = ClassObjects[i];
+                    Type temp = FormatterServices.GetSafeUninitializedObject(to).GetType();
+                    // GetField looks only for non-public instance fields, so a public field gives
+                    // null here and the FieldType access throws.
+                    temp = temp.GetField(ClassFields[i].Name, BindingFlags.NonPublic | BindingFlags.Instance).FieldType;       
+
+                    // The field's default value, taken from an uninitialized instance, chooses the
+                    // conversion, because parsed numbers may come back as a narrower type.
+                    if (element.Value == null)
+                        ClassObjects[i] = null;
+                    else if (obj is short)
+                        ClassObjects[i] =   /* Need to convert */ Convert.ToInt16(element.Value);
+                    else if (obj is ushort)
+                        ClassObjects[i] =    /* Need to convert */ Convert.ToUInt16(element.Value);
+                    else if (obj is int)
+                        ClassObjects[i] =     /* Need to convert */ Convert.ToInt32(element.Value);
+                    else if (obj is uint)
+                        ClassObjects[i] =    /* Need to convert */ Convert.ToUInt32(element.Value);
+                    else if (obj is long)
+                        ClassObjects[i] =    /* Need to convert */ Convert.ToInt64(element.Value);
+                    else if (obj is ulong)
+                        ClassObjects[i] =   /* Need to convert */ Convert.ToUInt64(element.Value);
+                    else if (obj is float)
+                        ClassObjects[i] =   /* Need to convert */ Convert.ToSingle(element.Value);
+                    else if (obj is double)
+                        ClassObjects[i] =    /* Need to convert */ Convert.ToDouble(element.Value);
+                    else if (obj is decimal)
+                        ClassObjects[i] =    /* Need to convert */ Convert.ToDecimal(element.Value);
+                    else if (obj is byte)
+                        ClassObjects[i] =    /* Need to convert */ Convert.ToByte(element.Value);
+                    else if (obj is sbyte)
+                        ClassObjects[i] =     /* Need to convert */ Convert.ToSByte(element.Value);
+                    else if (obj is char)
+                        ClassObjects[i] =     /* Need to convert */ Convert.ToChar(element.Value);
+                    else if (obj is bool)
+                        ClassObjects[i] =    /* Need to convert */ Convert.ToBoolean(element.Value);
+                    else if (temp.IsEnum)
+                        ClassObjects[i] =   /* Need to convert */ Enum.Parse(temp, element.Value.ToString());
+                    else if (temp.IsArray)
+                        ClassObjects[i] = deserializeArray(element.Value, temp);
+                    else
+                        ClassObjects[i] = deserialize(element.Value, temp);
+                    i++;
+                }
+                return FormatterServices.PopulateObjectMembers(FormatterServices.GetSafeUninitializedObject(to), ClassFields, ClassObjects.ToArray());
+            }
+            return js;
+        }
+
+        /// <summary>
+        /// Convert Json [] into array
+        /// </summary>
+        /// <param name="obj">JsonArray</param>
+        /// <param name="to">Type</param>
+        /// <returns></returns>
+        private static object deserializeArray(object obj, Type to)
+        {
+            // The element type is found by stripping the trailing "[]" from the name. For example,
+            // "System.Int32[][]" becomes "System.Int32[]".
+            string fn = to.FullName.Contains("[]") ? to.FullName.Remove(to.FullName.Length - 2) : to.FullName; // remove one dim of the array
+            Type type = Type.GetType(fn);
+            // A type outside mscorlib is not found by its bare name, so the search is retried with
+            // the assembly-qualified name.
+            if (type == null)
+            {
+                string[] af = to.AssemblyQualifiedName.Split(',');
+                fn = af[0].Trim();
+                fn = fn.Contains("[]") ? fn.Remove(fn.Length - 2) : fn; // remove one dim of the array
+                for (int i = 1; i < af.Length; i++)
+                {
+                    fn += "," + af[i];
+                }
+                type = Type.GetType(fn);
+            }
+
+            JsonArray js = (JsonArray)obj;
+            Array array = Array.CreateInstance(type, js.Count); // inisialize the array
+
+            for (int i = 0; i < js.Count; i++)
+            {
+                if (js[i] is JsonArray)
+                {
+                    array.SetValue(deserializeArray(js[i], type), i);
+                }
+                else if (js[i] is JsonObject)
+                {
+                    // When the element type is object, the parsed JsonObject is stored as it is,
+                    // because there is no type to map it to.
+                    if (type == typeof(object))
+                    {
+                        array.SetValue(js[i], i);
+                    }
+                    else
+                    {
+                        array.SetValue(deserialize(js[i], type), i);
+                    }
+                }
+                else
+                {
+                    if (type.IsEnum)
+                        array.SetValue(Enum.Parse(type, js[i].ToString()), i); // Need to convert
+                    else if (type == typeof(char))
+                        array.SetValue(Convert.ChangeType(deserialize(js[i].ToString().Replace("\\\"", "\""), type), type), i); // Need to convert
+                    else
+                        array.SetValue(Convert.ChangeType(deserialize(js[i], type), type), i); // Need to convert
+                }
+            }
+            return array;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace iXInstallmanager
+{
+    public partial class App : Application
+    {
+    }
+}
