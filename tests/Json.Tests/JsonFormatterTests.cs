@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Json;
 using Xunit;
@@ -40,6 +41,10 @@ namespace Json.Tests
             private int[] _parts;
             private Inner _inner;
             private string _missing = null;
+            private double _ratio = 0.1;
+            private double[] _weights = { 9.99, 0.5 };
+            private string _message = "Preis 5 € für \"iX\"";
+            public string Publisher = "Example Ltd.";
 
             public Package(int size, string title, bool installed, int[] parts, Inner inner)
             {
@@ -55,7 +60,8 @@ namespace Json.Tests
                 Package other = obj as Package;
                 return other != null && other._size == _size && other._title == _title && other._installed == _installed &&
                     System.Linq.Enumerable.SequenceEqual(other._parts, _parts) &&
-                    Equals(other._inner, _inner) && other._missing == _missing;
+                    Equals(other._inner, _inner) && other._missing == _missing && other._ratio == _ratio &&
+                    System.Linq.Enumerable.SequenceEqual(other._weights, _weights) && other._message == _message && other.Publisher == Publisher;
             }
 
             public override int GetHashCode()
@@ -77,6 +83,28 @@ namespace Json.Tests
             JsonFormatter.Serialize(package, stream);
 
             Assert.Equal(package, JsonFormatter.Deserialize(typeof(Package), stream));
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("de-DE")]
+        public void DecimalsReadTheSameInEveryCulture(string culture)
+        {
+            CultureInfo before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
+            try
+            {
+                Assert.Equal(2.5f, JsonObject.Parse("{\"a\": 2.5}").GetElementByKey("a").Value);
+
+                Package package = new Package(1, "x", false, new int[0], null);
+                MemoryStream stream = new MemoryStream();
+                JsonFormatter.Serialize(package, stream);
+                Assert.Equal(package, JsonFormatter.Deserialize(typeof(Package), stream));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = before;
+            }
         }
 
         [Fact]

@@ -49,7 +49,8 @@ namespace Json.Tests
             Assert.Null(json.GetElementByKey("e").Value);
             Assert.Empty(Assert.IsType<JsonArray>(json.GetElementByKey("f").Value));
             Assert.Equal((sbyte)7, Assert.Single(Assert.IsType<JsonArray>(json.GetElementByKey("g").Value)));
-            Assert.Equal("say \\\"hi\\\"", json.GetElementByKey("h").Value);
+            Assert.Equal("say \"hi\"", json.GetElementByKey("h").Value);
+            Assert.Equal("say \"hi\"", JsonObject.Parse(json.ToString()).GetElementByKey("h").Value);
         }
 
         [Fact]
@@ -58,8 +59,8 @@ namespace Json.Tests
             string written = JsonObject.Parse(ReadSample()).ToString();
             Assert.Equal(written, JsonObject.Parse(written).ToString());
 
-            written = JsonObject.Parse("{\"a\": [1, true, null, \"x\", []], \"b\": {\"c\": -5, \"d\": false, \"e\": null}}").ToString();
-            Assert.Equal("{\"a\" : [1,True, null,\"x\",[]],\"b\" : {\"c\" : -5,\"d\" : false,\"e\" : null}}", written);
+            written = JsonObject.Parse("{\"a\": [1, true, null, \"\\\"x\\\"\", []], \"b\": {\"c\": -5, \"d\": false, \"e\": null}}").ToString();
+            Assert.Equal("{\"a\" : [1,true, null,\"\\\"x\\\"\",[]],\"b\" : {\"c\" : -5,\"d\" : false,\"e\" : null}}", written);
             Assert.Equal(written, JsonObject.Parse(written).ToString());
         }
     }

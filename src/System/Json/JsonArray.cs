@@ -23,11 +23,15 @@ namespace System.Json
                     json += (json == "[" ? "" : ",") + (obj == null ? null : obj.ToString());
                 }
                 else if (obj is short || obj is ushort || obj is int || obj is uint || obj is long || obj is ulong ||
-                         obj is float || obj is double || obj is decimal || obj is bool || obj is byte || obj is sbyte)
+                         obj is float || obj is double || obj is decimal || obj is byte || obj is sbyte)
                 {
                     // Doubles use the round-trip format so that they parse back to the same value;
                     // commas are replaced because culture formatting may produce a decimal comma.
                     json += (json == "[" ? "" : ",") + ((obj is double) ? ((double)obj).ToString("r") : obj).ToString().Replace(',', '.');
+                }
+                else if (obj is bool)
+                {
+                    json += (json == "[" ? "" : ",") + obj.ToString().ToLower();
                 }
                 else if (obj == null)
                 {

@@ -47,8 +47,7 @@ namespace System.Json
             }
             else if (Value is bool)
             {
-                // Booleans are lowercased to give true and false; JsonArray writes them as True
-                // and False.
+                // Booleans are lowercased to give true and false, as JsonArray writes them.
                 return "\"" + Key + "\" : " + Value.ToString().ToLower();
             }
             else if (Value is char || Value is string)

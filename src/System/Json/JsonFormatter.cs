@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Text;
 
 namespace System.Json
 {
@@ -32,14 +33,9 @@ namespace System.Json
             // A type with no serializable members returns the object itself, so js is null here
             // and ToString throws.
             JsonObject js = serialize(obj) as JsonObject;
-            int i = 0;
-            string json = js.ToString();
-            for (i = 0; i < json.Length; i++)
-            {
-                // Each character is written as one byte, and Convert.ToByte throws for any
-                // character above 255.
-                stream.WriteByte(Convert.ToByte(json[i]));
-            }
+            // The text is written as UTF-8, which holds any character.
+            byte[] buffer = Encoding.UTF8.GetBytes(js.ToString());
+            stream.Write(buffer, 0, buffer.Length);
             // rewind to the begin
             stream.Position = 0;
         }
@@ -120,16 +116,10 @@ namespace System.Json
                 throw new Exception("Class object is not a serializable");
             }
 
-            int i = 0;
-            string json = "";
             byte[] buffer = new byte[stream.Length];
             stream.Read(buffer, 0, (int)stream.Length);
-            for (i = 0; i < buffer.Length; i++)
-            {
-                // Each byte is mapped to one character, which matches the one-byte-per-character
-                // writing in Serialize.
-                json += Convert.ToChar(buffer[i]);
-            }
+            // The bytes are read as UTF-8, as Serialize writes them.
+            string json = Encoding.UTF8.GetString(buffer);
             return deserialize(JsonObject.Parse(json), type);
         }
 
@@ -155,12 +145,11 @@ namespace System.Json
                         throw new Exception("Class doesn't much Json format");
                     object obj = ClassObjects[i];
                     Type temp = FormatterServices.GetSafeUninitializedObject(to).GetType();
-                    // GetField looks only for non-public instance fields, so a public field gives
-                    // null here and the FieldType access throws.
-                    temp = temp.GetField(ClassFields[i].Name, BindingFlags.NonPublic | BindingFlags.Instance).FieldType;       
+                    temp = temp.GetField(ClassFields[i].Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).FieldType;       
 
                     // The field's default value, taken from an uninitialized instance, chooses the
-                    // conversion, because parsed numbers may come back as a narrower type.
+                    // conversion, because parsed numbers may come back as a narrower type. A float
+                    // is widened through its text, so that 0.1 stays 0.1 as a double or decimal.
                     if (element.Value == null)
                         ClassObjects[i] = null;
                     else if (obj is short)
@@ -178,9 +167,9 @@ namespace System.Json
                     else if (obj is float)
                         ClassObjects[i] =   /* Need to convert */ Convert.ToSingle(element.Value);
                     else if (obj is double)
-                        ClassObjects[i] =    /* Need to convert */ Convert.ToDouble(element.Value);
+                        ClassObjects[i] =    /* Need to convert */ Convert.ToDouble(element.Value is float ? element.Value.ToString() : element.Value);
                     else if (obj is decimal)
-                        ClassObjects[i] =    /* Need to convert */ Convert.ToDecimal(element.Value);
+                        ClassObjects[i] =    /* Need to convert */ Convert.ToDecimal(element.Value is float ? element.Value.ToString() : element.Value);
                     else if (obj is byte)
                         ClassObjects[i] =    /* Need to convert */ Convert.ToByte(element.Value);
                     else if (obj is sbyte)
@@ -254,6 +243,8 @@ namespace System.Json
                 {
                     if (type.IsEnum)
                         array.SetValue(Enum.Parse(type, js[i].ToString()), i); // Need to convert
+                    else if (js[i] is float && (type == typeof(double) || type == typeof(decimal)))
+                        array.SetValue(Convert.ChangeType(js[i].ToString(), type), i); // widened through its text, as in deserialize
                     else if (type == typeof(char))
                         array.SetValue(Convert.ChangeType(deserialize(js[i].ToString().Replace("\\\"", "\""), type), type), i); // Need to convert
                     else
