@@ -58,38 +58,38 @@ namespace iXInstallmanager.HelpClasses
                         {
                             Run currRun = new Run(regMatch.Groups["content"].ToString()) { FontWeight = FontWeights.Bold };
                             lstInlines.Add(currRun);
-                            // Replace swaps every identical occurrence at once, so a repeated
-                            // "[b]x[/b]" becomes one placeholder number everywhere, and the later
-                            // match of it finds nothing left to replace.
-                            bbCode = bbCode.Replace(regMatch.Groups[0].Value, "<inline>" + (i++).ToString() + "</inline>");
+                            // Only the first match left in the text is replaced, which is this one,
+                            // because the earlier matches are placeholders already; so a repeated
+                            // "[b]x[/b]" gets a placeholder number and an inline for each match.
+                            bbCode = reg.Replace(bbCode, "<inline>" + (i++).ToString() + "</inline>", 1);
                         }
 
                         if (item.Key == "Cursive")
                         {
                             Run currRun = new Run(regMatch.Groups["content"].ToString()) { FontStyle = FontStyles.Italic };
                             lstInlines.Add(currRun);
-                            bbCode = bbCode.Replace(regMatch.Groups[0].Value, "<inline>" + (i++).ToString() + "</inline>");
+                            bbCode = reg.Replace(bbCode, "<inline>" + (i++).ToString() + "</inline>", 1);
                         }
 
                         if (item.Key == "Unterstrichen")
                         {
                             Run currRun = new Run(regMatch.Groups["content"].ToString()) { TextDecorations = TextDecorations.Underline };
                             lstInlines.Add(currRun);
-                            bbCode = bbCode.Replace(regMatch.Groups[0].Value, "<inline>" + (i++).ToString() + "</inline>");
+                            bbCode = reg.Replace(bbCode, "<inline>" + (i++).ToString() + "</inline>", 1);
                         }
 
                         if (item.Key == "Blue")
                         {
                             Run currRun = new Run(regMatch.Groups["content"].ToString()) { Foreground = Brushes.Blue };
                             lstInlines.Add(currRun);
-                            bbCode = bbCode.Replace(regMatch.Groups[0].Value, "<inline>" + (i++).ToString() + "</inline>");
+                            bbCode = reg.Replace(bbCode, "<inline>" + (i++).ToString() + "</inline>", 1);
                         }
 
                         if (item.Key == "Red")
                         {
                             Run currRun = new Run(regMatch.Groups["content"].ToString()) { Foreground = Brushes.Red };
                             lstInlines.Add(currRun);
-                            bbCode = bbCode.Replace(regMatch.Groups[0].Value, "<inline>" + (i++).ToString() + "</inline>");
+                            bbCode = reg.Replace(bbCode, "<inline>" + (i++).ToString() + "</inline>", 1);
                         }
 
                         if (item.Key == "URL")
@@ -106,7 +106,7 @@ namespace iXInstallmanager.HelpClasses
                                     Process.Start(h.NavigateUri.ToString());
                             };
                             lstInlines.Add(link);
-                            bbCode = bbCode.Replace(regMatch.Groups[0].Value, "<inline>" + (i++).ToString() + "</inline>");
+                            bbCode = reg.Replace(bbCode, "<inline>" + (i++).ToString() + "</inline>", 1);
                         }
 
                         regMatch = regMatch.NextMatch();
