@@ -148,8 +148,7 @@ namespace System.Json
                     temp = temp.GetField(ClassFields[i].Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).FieldType;       
 
                     // The field's default value, taken from an uninitialized instance, chooses the
-                    // conversion, because parsed numbers may come back as a narrower type. A float
-                    // is widened through its text, so that 0.1 stays 0.1 as a double or decimal.
+                    // conversion, because parsed numbers may come back as a narrower type.
                     if (element.Value == null)
                         ClassObjects[i] = null;
                     else if (obj is short)
@@ -167,9 +166,9 @@ namespace System.Json
                     else if (obj is float)
                         ClassObjects[i] =   /* Need to convert */ Convert.ToSingle(element.Value);
                     else if (obj is double)
-                        ClassObjects[i] =    /* Need to convert */ Convert.ToDouble(element.Value is float ? element.Value.ToString() : element.Value);
+                        ClassObjects[i] =    /* Need to convert */ Convert.ToDouble(widenFloat(element.Value, typeof(double)));
                     else if (obj is decimal)
-                        ClassObjects[i] =    /* Need to convert */ Convert.ToDecimal(element.Value is float ? element.Value.ToString() : element.Value);
+                        ClassObjects[i] =    /* Need to convert */ Convert.ToDecimal(widenFloat(element.Value, typeof(decimal)));
                     else if (obj is byte)
                         ClassObjects[i] =    /* Need to convert */ Convert.ToByte(element.Value);
                     else if (obj is sbyte)
@@ -189,6 +188,20 @@ namespace System.Json
                 return FormatterServices.PopulateObjectMembers(FormatterServices.GetSafeUninitializedObject(to), ClassFields, ClassObjects.ToArray());
             }
             return js;
+        }
+
+        /// <summary>
+        /// A parsed float that goes into a double or decimal is taken from its text, because the
+        /// widened float would carry its error (0.1 would become 0.10000000149011612)
+        /// </summary>
+        /// <param name="value">Parsed value</param>
+        /// <param name="to">Type it goes into</param>
+        /// <returns>The float's text, else the value</returns>
+        private static object widenFloat(object value, Type to)
+        {
+            if (value is float && (to == typeof(double) || to == typeof(decimal)))
+                return value.ToString();
+            return value;
         }
 
         /// <summary>
@@ -243,12 +256,10 @@ namespace System.Json
                 {
                     if (type.IsEnum)
                         array.SetValue(Enum.Parse(type, js[i].ToString()), i); // Need to convert
-                    else if (js[i] is float && (type == typeof(double) || type == typeof(decimal)))
-                        array.SetValue(Convert.ChangeType(js[i].ToString(), type), i); // widened through its text, as in deserialize
                     else if (type == typeof(char))
-                        array.SetValue(Convert.ChangeType(deserialize(js[i].ToString().Replace("\\\"", "\""), type), type), i); // Need to convert
+                        array.SetValue(Convert.ChangeType(deserialize(js[i].ToString(), type), type), i); // Need to convert
                     else
-                        array.SetValue(Convert.ChangeType(deserialize(js[i], type), type), i); // Need to convert
+                        array.SetValue(Convert.ChangeType(deserialize(widenFloat(js[i], type), type), type), i); // Need to convert
                 }
             }
             return array;
