@@ -159,8 +159,9 @@ namespace iXInstallmanager.HelpClasses
                             File.Delete(m_downloadFile);
                             File.Move(m_downloadFile + "_tmp", m_downloadFile);
                         }
-                        catch
+                        catch (Exception exm)
                         {
+                            MessageBox.Show(exm.Message, "Download Exception", MessageBoxButton.OK, MessageBoxImage.Hand);
                         }
                     }
                     Thread.Sleep(1000);

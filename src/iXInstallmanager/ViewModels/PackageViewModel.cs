@@ -3,6 +3,7 @@ using iXInstallmanager.Views;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Json;
 using System.Windows;
@@ -294,8 +295,12 @@ namespace iXInstallmanager.ViewModels
             _packageItem.Dispatcher.BeginInvoke(new Action(() =>
             {
                 _packageItem.DownloadProgressBar.Value = (currentValue) / 1024;
-                var progress = ((currentValue) / 1024 * 100) / _fileSizeKB;
-                _packageItem.DownloadProgressBarText.Text = string.Format("{0} %", progress);
+                // Without a size in MB the percent is unknown and is not shown.
+                if (_fileSizeKB > 0)
+                {
+                    var progress = ((currentValue) / 1024 * 100) / _fileSizeKB;
+                    _packageItem.DownloadProgressBarText.Text = string.Format("{0} %", progress);
+                }
             }));
         }
 
@@ -331,8 +336,9 @@ namespace iXInstallmanager.ViewModels
                     }
                 }
             }
-            catch 
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -460,7 +466,7 @@ namespace iXInstallmanager.ViewModels
                     if (data.Value.ToString().IndexOf("MB") > -1)
                     {
                         string sizeKB = data.Value.ToString().Replace("MB", "").Trim();
-                        _fileSizeKB = int.Parse(sizeKB) * 1024;
+                        _fileSizeKB = (int)(double.Parse(sizeKB, CultureInfo.InvariantCulture) * 1024);
                     }
                 }
 

@@ -164,9 +164,20 @@ namespace iXInstallmanager.ViewModels
 
             if (!string.IsNullOrEmpty(json))
             {
-                ParseJson(json);
+                try
+                {
+                    ParseJson(json);
+                }
+                catch
+                {
+                    // A text that holds no package list, such as a server's error page, shows the
+                    // error screens as an empty download does.
+                    _languageList.Clear();
+                    json = "";
+                }
             }
-            else
+
+            if (string.IsNullOrEmpty(json))
             {
                 _isError = true;
                 _languageList.Add("DE");
