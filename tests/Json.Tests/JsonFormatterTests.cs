@@ -43,7 +43,7 @@ namespace Json.Tests
             private string _missing = null;
             private double _ratio = 0.1;
             private double[] _weights = { 9.99, 0.5 };
-            private string _message = "Preis 5 € für \"iX\"";
+            private string _message = "Preis 5 € für \"iX\" in C:\\iX\\";
             public string Publisher = "Example Ltd.";
 
             public Package(int size, string title, bool installed, int[] parts, Inner inner)

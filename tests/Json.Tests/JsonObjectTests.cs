@@ -37,6 +37,17 @@ namespace Json.Tests
             Assert.Equal("[i]Faster calculation[/i]", collapsible.GetElementByKey("Description").Value);
         }
 
+        [Theory]
+        [InlineData("\n  {\"a\": 1, \"b\": \"x\"}")]
+        [InlineData("\uFEFF{\"a\": 1, \"b\": \"x\"}")]
+        public void ObjectAfterWhitespaceOrByteOrderMarkIsReadWhole(string text)
+        {
+            JsonObject json = JsonObject.Parse(text);
+
+            Assert.Equal((sbyte)1, json.GetElementByKey("a").Value);
+            Assert.Equal("x", json.GetElementByKey("b").Value);
+        }
+
         [Fact]
         public void ScalarsComeBackAsTheirNarrowestType()
         {
@@ -51,6 +62,7 @@ namespace Json.Tests
             Assert.Equal((sbyte)7, Assert.Single(Assert.IsType<JsonArray>(json.GetElementByKey("g").Value)));
             Assert.Equal("say \"hi\"", json.GetElementByKey("h").Value);
             Assert.Equal("say \"hi\"", JsonObject.Parse(json.ToString()).GetElementByKey("h").Value);
+            Assert.Equal("C:\\iX\n\u00e9", JsonObject.Parse(@"{""i"": ""C:\\iX\n\u00e9""}").GetElementByKey("i").Value);
         }
 
         [Fact]
@@ -62,6 +74,12 @@ namespace Json.Tests
             written = JsonObject.Parse("{\"a\": [1, true, null, \"\\\"x\\\"\", []], \"b\": {\"c\": -5, \"d\": false, \"e\": null}}").ToString();
             Assert.Equal("{\"a\" : [1,true, null,\"\\\"x\\\"\",[]],\"b\" : {\"c\" : -5,\"d\" : false,\"e\" : null}}", written);
             Assert.Equal(written, JsonObject.Parse(written).ToString());
+
+            JsonObject paths = new JsonObject { new JsonElement { Key = "p", Value = "C:\\Temp\\\n" }, new JsonElement { Key = "q", Value = new JsonArray { "C:\\Temp\\\n" } } };
+            Assert.Equal(@"{""p"" : ""C:\\Temp\\\u000a"",""q"" : [""C:\\Temp\\\u000a""]}", paths.ToString());
+            JsonObject read = JsonObject.Parse(paths.ToString());
+            Assert.Equal("C:\\Temp\\\n", read.GetElementByKey("p").Value);
+            Assert.Equal("C:\\Temp\\\n", ((JsonArray)read.GetElementByKey("q").Value)[0]);
         }
     }
 }

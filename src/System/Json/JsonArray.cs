@@ -41,9 +41,7 @@ namespace System.Json
                 }
                 else if(obj is char || obj is string)
                 {
-                    // Only double quotes are escaped here, so backslashes and control characters
-                    // pass through as they are.
-                    json += (json == "[" ? "" : ",") + "\"" + obj.ToString().Replace("\"", "\\\"") + "\"";
+                    json += (json == "[" ? "" : ",") + "\"" + JsonObject.js_escape(obj.ToString()) + "\"";
                 }
                 else
                 {

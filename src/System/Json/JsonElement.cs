@@ -52,7 +52,7 @@ namespace System.Json
             }
             else if (Value is char || Value is string)
             {
-                return "\"" + Key + "\" : \"" + Value.ToString().Replace("\"", "\\\"") + "\"";
+                return "\"" + Key + "\" : \"" + JsonObject.js_escape(Value.ToString()) + "\"";
             }
             else
             {

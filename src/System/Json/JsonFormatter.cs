@@ -30,9 +30,9 @@ namespace System.Json
                 throw new Exception("Class object is not a serializable");
             }
 
-            // A type with no serializable members returns the object itself, so js is null here
-            // and ToString throws.
-            JsonObject js = serialize(obj) as JsonObject;
+            // A type with no serializable members returns the object itself; it is written as an
+            // empty object.
+            JsonObject js = serialize(obj) as JsonObject ?? new JsonObject();
             // The text is written as UTF-8, which holds any character.
             byte[] buffer = Encoding.UTF8.GetBytes(js.ToString());
             stream.Write(buffer, 0, buffer.Length);
