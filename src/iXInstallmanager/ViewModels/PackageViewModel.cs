@@ -466,7 +466,7 @@ namespace iXInstallmanager.ViewModels
                     if (data.Value.ToString().IndexOf("MB") > -1)
                     {
                         string sizeKB = data.Value.ToString().Replace("MB", "").Trim();
-                        _fileSizeKB = (int)(double.Parse(sizeKB, CultureInfo.InvariantCulture) * 1024);
+                        _fileSizeKB = (int)(double.Parse(sizeKB, NumberStyles.Float, CultureInfo.InvariantCulture) * 1024);
                     }
                 }
 
