@@ -20,7 +20,7 @@ namespace System.Json
             {
                 if(obj is JsonObject || obj is JsonArray)
                 {
-                    json += (json == "[" ? "" : ",") + (obj == null ? null : obj.ToString());
+                    json += (json == "[" ? "" : ",") + obj;
                 }
                 else if (obj is short || obj is ushort || obj is int || obj is uint || obj is long || obj is ulong ||
                          obj is float || obj is double || obj is decimal || obj is byte || obj is sbyte)
@@ -45,7 +45,7 @@ namespace System.Json
                 }
                 else
                 {
-                    json += (json == "[" ? "" : ",") + "\"" + (obj == null ? null : obj.ToString()) + "\"";
+                    json += (json == "[" ? "" : ",") + "\"" + obj + "\"";
                 }
             }
             json += "]";

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text;
@@ -83,24 +82,24 @@ namespace System.Json
         /// <returns>JsonArray - array</returns>
         private static JsonArray serializeArray(object obj)
         {
-            JsonArray TableOfFields = new JsonArray();
+            JsonArray TableOfValues = new JsonArray();
             Array array = (Array)obj;
             for (int i = 0; i < array.Length; i++)
             {
                 if (array.GetValue(i) == null || array.GetValue(i).GetType().IsValueType)
                 {
-                    TableOfFields.Add(array.GetValue(i));
+                    TableOfValues.Add(array.GetValue(i));
                 }
                 else if (array.GetValue(i) is Array)
                 {
-                    TableOfFields.Add(serializeArray(array.GetValue(i)));
+                    TableOfValues.Add(serializeArray(array.GetValue(i)));
                 }
                 else
                 {
-                    TableOfFields.Add(serialize(array.GetValue(i)));
+                    TableOfValues.Add(serialize(array.GetValue(i)));
                 }
             }
-            return TableOfFields;
+            return TableOfValues;
         }
 
         /// <summary>
@@ -144,48 +143,47 @@ namespace System.Json
                     if (element.Key != ClassFields[i].Name)
                         throw new Exception("Class doesn't much Json format");
                     object obj = ClassObjects[i];
-                    Type temp = FormatterServices.GetSafeUninitializedObject(to).GetType();
-                    temp = temp.GetField(ClassFields[i].Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).FieldType;       
+                    Type fieldType = to.GetField(ClassFields[i].Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).FieldType;
 
                     // The field's default value, taken from an uninitialized instance, chooses the
                     // conversion, because parsed numbers may come back as a narrower type.
                     if (element.Value == null)
                         ClassObjects[i] = null;
                     else if (obj is short)
-                        ClassObjects[i] =   /* Need to convert */ Convert.ToInt16(element.Value);
+                        ClassObjects[i] = Convert.ToInt16(element.Value);
                     else if (obj is ushort)
-                        ClassObjects[i] =    /* Need to convert */ Convert.ToUInt16(element.Value);
+                        ClassObjects[i] = Convert.ToUInt16(element.Value);
                     else if (obj is int)
-                        ClassObjects[i] =     /* Need to convert */ Convert.ToInt32(element.Value);
+                        ClassObjects[i] = Convert.ToInt32(element.Value);
                     else if (obj is uint)
-                        ClassObjects[i] =    /* Need to convert */ Convert.ToUInt32(element.Value);
+                        ClassObjects[i] = Convert.ToUInt32(element.Value);
                     else if (obj is long)
-                        ClassObjects[i] =    /* Need to convert */ Convert.ToInt64(element.Value);
+                        ClassObjects[i] = Convert.ToInt64(element.Value);
                     else if (obj is ulong)
-                        ClassObjects[i] =   /* Need to convert */ Convert.ToUInt64(element.Value);
+                        ClassObjects[i] = Convert.ToUInt64(element.Value);
                     else if (obj is float)
-                        ClassObjects[i] =   /* Need to convert */ Convert.ToSingle(element.Value);
+                        ClassObjects[i] = Convert.ToSingle(element.Value);
                     else if (obj is double)
-                        ClassObjects[i] =    /* Need to convert */ Convert.ToDouble(widenFloat(element.Value, typeof(double)));
+                        ClassObjects[i] = Convert.ToDouble(widenFloat(element.Value, typeof(double)));
                     else if (obj is decimal)
-                        ClassObjects[i] =    /* Need to convert */ Convert.ToDecimal(widenFloat(element.Value, typeof(decimal)));
+                        ClassObjects[i] = Convert.ToDecimal(widenFloat(element.Value, typeof(decimal)));
                     else if (obj is byte)
-                        ClassObjects[i] =    /* Need to convert */ Convert.ToByte(element.Value);
+                        ClassObjects[i] = Convert.ToByte(element.Value);
                     else if (obj is sbyte)
-                        ClassObjects[i] =     /* Need to convert */ Convert.ToSByte(element.Value);
+                        ClassObjects[i] = Convert.ToSByte(element.Value);
                     else if (obj is char)
-                        ClassObjects[i] =     /* Need to convert */ Convert.ToChar(element.Value);
+                        ClassObjects[i] = Convert.ToChar(element.Value);
                     else if (obj is bool)
-                        ClassObjects[i] =    /* Need to convert */ Convert.ToBoolean(element.Value);
-                    else if (temp.IsEnum)
-                        ClassObjects[i] =   /* Need to convert */ Enum.Parse(temp, element.Value.ToString());
-                    else if (temp.IsArray)
-                        ClassObjects[i] = deserializeArray(element.Value, temp);
+                        ClassObjects[i] = Convert.ToBoolean(element.Value);
+                    else if (fieldType.IsEnum)
+                        ClassObjects[i] = Enum.Parse(fieldType, element.Value.ToString());
+                    else if (fieldType.IsArray)
+                        ClassObjects[i] = deserializeArray(element.Value, fieldType);
                     else
-                        ClassObjects[i] = deserialize(element.Value, temp);
+                        ClassObjects[i] = deserialize(element.Value, fieldType);
                     i++;
                 }
-                return FormatterServices.PopulateObjectMembers(FormatterServices.GetSafeUninitializedObject(to), ClassFields, ClassObjects.ToArray());
+                return FormatterServices.PopulateObjectMembers(FormatterServices.GetSafeUninitializedObject(to), ClassFields, ClassObjects);
             }
             return js;
         }
@@ -255,11 +253,11 @@ namespace System.Json
                 else
                 {
                     if (type.IsEnum)
-                        array.SetValue(Enum.Parse(type, js[i].ToString()), i); // Need to convert
+                        array.SetValue(Enum.Parse(type, js[i].ToString()), i);
                     else if (type == typeof(char))
-                        array.SetValue(Convert.ChangeType(deserialize(js[i].ToString(), type), type), i); // Need to convert
+                        array.SetValue(Convert.ChangeType(deserialize(js[i].ToString(), type), type), i);
                     else
-                        array.SetValue(Convert.ChangeType(deserialize(widenFloat(js[i], type), type), type), i); // Need to convert
+                        array.SetValue(Convert.ChangeType(deserialize(widenFloat(js[i], type), type), type), i);
                 }
             }
             return array;
