@@ -43,13 +43,12 @@ namespace iXInstallmanager.HelpClasses
 
             foreach (var item in regexForTagMapping)
             {
-                Match regMatch = null;
                 Regex reg = new Regex(item.Value);
 
                 // Matches are found on the string as it was before any replacement in this pass;
                 // that works because replacing one match does not move the text of later matches
                 // of the same tag.
-                regMatch=reg.Match(bbCode);
+                Match regMatch = reg.Match(bbCode);
                 if (regMatch.Success)
                 {
                     while (regMatch.Success)
@@ -118,15 +117,12 @@ namespace iXInstallmanager.HelpClasses
 
             if (lstInlines.Count > 0)
             {
-                Match m = null;
-                Regex r = null;
-
                 // Singleline lets "post" take the whole rest of the text, newlines included; so
                 // the first match consumes everything, and the loop then has to re-match on the
                 // leftover text.
-                r = new Regex(@"(?<pre>.*?)\<inline\>(?<content>.*?)\<\/inline\>(?<post>.*)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                Regex r = new Regex(@"(?<pre>.*?)\<inline\>(?<content>.*?)\<\/inline\>(?<post>.*)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
-                m = r.Match(bbCode);
+                Match m = r.Match(bbCode);
                 Inline itemToAdd = null;
 
 

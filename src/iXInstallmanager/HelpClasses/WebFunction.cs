@@ -93,8 +93,7 @@ namespace iXInstallmanager.HelpClasses
             try
             {
                 m_downloadFile = strDownloadFile;
-                ThreadStart thStart = new ThreadStart(DownloadThreadMethod);
-                _downloadThread = new Thread(thStart);
+                _downloadThread = new Thread(DownloadThreadMethod);
                 _downloadThread.IsBackground = true;
                 _downloadThread.Start();
             }
@@ -116,7 +115,6 @@ namespace iXInstallmanager.HelpClasses
 	            httpWebRequest.Method = "GET";   
 	            httpWebRequest.Timeout = TIMEOUT;
 	            httpWebRequest.ReadWriteTimeout = TIMEOUT;
-	            string                      html = string.Empty;
                 long                        loadData = 0;
 
                 using (HttpWebResponse webResponse = (HttpWebResponse)httpWebRequest.GetResponse())
@@ -130,19 +128,19 @@ namespace iXInstallmanager.HelpClasses
 
                     // The first chunk is read before the loop, so each pass writes the previous
                     // chunk and reads the next one.
-                    int readBytes = stream.Read(buffer, 0, 1024);
+                    int readBytes = stream.Read(buffer, 0, buffer.Length);
                     using (FileStream fss = new FileStream(m_downloadFile+"_tmp", FileMode.Create, FileAccess.Write))
                     {
                         while (readBytes > 0 && !DownloadThreadEnd)
                         {
                             fss.Write(buffer, 0, readBytes);
-                            readBytes = stream.Read(buffer, 0, 1024);
+                            readBytes = stream.Read(buffer, 0, buffer.Length);
                             // loadData counts bytes read after each write, so it excludes the
                             // first chunk; progress is raised every 1024 chunks, roughly every 1
                             // MB with 1024-byte buffers, with the byte count as sender.
                             loadData += readBytes;
                             dataCheck++;
-                            if (dataCheck >= (1024))
+                            if (dataCheck >= 1024)
                             {
                                 dataCheck = 0;
                                 if (OnDownloadTick != null)

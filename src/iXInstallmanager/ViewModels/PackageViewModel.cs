@@ -262,7 +262,7 @@ namespace iXInstallmanager.ViewModels
 
             if (OnDownloadStart != null)
             {
-                OnDownloadStart(this, System.EventArgs.Empty);
+                OnDownloadStart(this, EventArgs.Empty);
             }
         }
 
@@ -285,20 +285,20 @@ namespace iXInstallmanager.ViewModels
             DeleteTempFile();
             if (OnDownloadEnd != null)
             {
-                OnDownloadEnd(this, System.EventArgs.Empty);
+                OnDownloadEnd(this, EventArgs.Empty);
             }
         }
 
-        private void WebFunc_OnDownloadTick(object sender, System.EventArgs e)
+        private void WebFunc_OnDownloadTick(object sender, EventArgs e)
         {
             long currentValue = (long) sender;
             _packageItem.Dispatcher.BeginInvoke(new Action(() =>
             {
-                _packageItem.DownloadProgressBar.Value = (currentValue) / 1024;
+                _packageItem.DownloadProgressBar.Value = currentValue / 1024;
                 // Without a size in MB the percent is unknown and is not shown.
                 if (_fileSizeKB > 0)
                 {
-                    var progress = ((currentValue) / 1024 * 100) / _fileSizeKB;
+                    var progress = (currentValue / 1024 * 100) / _fileSizeKB;
                     _packageItem.DownloadProgressBarText.Text = string.Format("{0} %", progress);
                 }
             }));
@@ -435,7 +435,7 @@ namespace iXInstallmanager.ViewModels
 
         private void ParsePackage(JsonObject json)
         {
-            foreach (System.Json.JsonElement data in json)
+            foreach (JsonElement data in json)
             {
 
                 if (string.Compare(data.Key, "Title", true) == 0)
@@ -474,7 +474,7 @@ namespace iXInstallmanager.ViewModels
                 {
                     if (data.Value is JsonArray)
                     {
-                        ParseCollapsible((data.Value as JsonArray));
+                        ParseCollapsible(data.Value as JsonArray);
                     }
                 }
 
@@ -487,13 +487,13 @@ namespace iXInstallmanager.ViewModels
 
         private void ParseCollapsible(JsonArray elem)
         {
-            PackageCollapsibleModel pvm = null;
+            PackageCollapsibleModel collapsible = null;
             foreach (object obj in elem)
             {
                 if (obj is JsonObject)
                 {
-                    pvm = new PackageCollapsibleModel(obj as JsonObject);
-                    _packageCollapsibleItems.Add(pvm);
+                    collapsible = new PackageCollapsibleModel(obj as JsonObject);
+                    _packageCollapsibleItems.Add(collapsible);
                 }
             }
         }

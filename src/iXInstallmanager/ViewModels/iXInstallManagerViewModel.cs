@@ -22,7 +22,7 @@ namespace iXInstallmanager.ViewModels
         private LanguageModel _currentLanguageModel = null;
         private bool _downloadInProgress = false;
 
-        public List<string> _languageList = null;
+        private List<string> _languageList = null;
         //-------------------------------------------------
 
         private bool _isError = false;
@@ -127,9 +127,8 @@ namespace iXInstallmanager.ViewModels
         {
             string ret = "";
 
-            Match match = null;
             Regex regex = new Regex(@"^\/\/..Version..(?<content>.*)\n");
-            match = regex.Match(json);
+            Match match = regex.Match(json);
             if (match.Success)
             {
                 ret = match.Groups["content"].ToString();
